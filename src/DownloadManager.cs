@@ -12,6 +12,11 @@ using UnityEngine.Video;
 /// </summary>
 public class DownloadManager : MonoBehaviour
 {
+    /// <summary>
+    /// Base URL of the server that tells a video file's size
+    /// </summary>
+    public static string urlVideos = "https://videos.example";
+
     public VideoControl videoControl;
     public Text downloadProgress;
     public GameObject pauseMenu;
@@ -41,7 +46,7 @@ public class DownloadManager : MonoBehaviour
     public IEnumerator CheckFile(string id, string hq) {
 
         string path = Path.Combine(Application.persistentDataPath + "/.data", id + hq + ".mp4");
-        UnityWebRequest www = UnityWebRequest.Get("https://videos.example/api/get_video_size?video=" + id + (hq == "" ? "" : "&hq=true"));
+        UnityWebRequest www = UnityWebRequest.Get(urlVideos + "/api/get_video_size?video=" + id + (hq == "" ? "" : "&hq=true"));
         www.SendWebRequest();
 
         FileInfo fileInfo = new System.IO.FileInfo(path);
