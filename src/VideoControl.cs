@@ -72,7 +72,7 @@ public class VideoControl : MonoBehaviour
         
         downloadButton.gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
         downloadButton.gameObject.GetComponent<Button>().onClick.AddListener(() => {
-            DownloadFile(id, url);
+            DownloadFile(videoID, hqQuality ? _url_hq : _url, hqQuality ? "_hq" : "");
         });
         
         downloadManager.DeleteFile(id, hq);
@@ -127,7 +127,7 @@ public class VideoControl : MonoBehaviour
             downloadButton.gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
             downloadButton.gameObject.GetComponent<Button>().onClick.AddListener(() =>
             {
-                DownloadFile(id, url);
+                DownloadFile(videoID, hqQuality ? _url_hq : _url, hqQuality ? "_hq" : "");
             });
         } else if (videoStatus == "downloaded") {
             PlayButton.SetActive(true);
@@ -138,7 +138,7 @@ public class VideoControl : MonoBehaviour
 
             deleteButton.gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
             deleteButton.gameObject.GetComponent<Button>().onClick.AddListener(() => {
-                DeleteFile(id, url);
+                DeleteFile(videoID, hqQuality ? _url_hq : _url, hqQuality ? "_hq" : "");
             });
         }
 
@@ -153,7 +153,7 @@ public class VideoControl : MonoBehaviour
         transform.Find("Sphere").GetComponent<VideoPlayer>().Pause();
         
         // "0" selects SIDE, "1" UNDER and "2" VR; any other code keeps the current material.
-        switch (_video_format) {
+        switch (hqQuality ? _video_format_hq : _video_format) {
             case "0":
                 transform.Find("Sphere").GetComponent<Renderer>().material = SIDE;
                 break;
@@ -166,7 +166,7 @@ public class VideoControl : MonoBehaviour
         }
 
         // Local files follow DownloadManager's naming of persistentDataPath/.data/id[_hq].mp4.
-        transform.Find("Sphere").GetComponent<VideoPlayer>().url = videoStatus == "streamed" ? _url : Path.Combine(Application.persistentDataPath + "/.data", videoID + (hqQuality ? "_hq" :  "") + ".mp4");
+        transform.Find("Sphere").GetComponent<VideoPlayer>().url = videoStatus == "streamed" ? (hqQuality ? _url_hq : _url) : Path.Combine(Application.persistentDataPath + "/.data", videoID + (hqQuality ? "_hq" :  "") + ".mp4");
 
         transform.Find("Sphere").GetComponent<VideoPlayer>().Prepare();
 
