@@ -12,7 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Video;
 
-public static class Program
+public static class Example
 {
     public static void Main(string[] args)
     {
