@@ -12,11 +12,19 @@ public abstract class AppTest : IDisposable
     protected const string Details = "Canvas/Details/ViewPort/Content/Tab";
     protected readonly WebApplication server;
     protected readonly string url;
+    protected volatile bool holdVideos;
     protected readonly string data = Directory.CreateTempSubdirectory("portal").FullName;
 
     protected AppTest()
     {
         server = PortalServer.Create(new[] { "--urls", "http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "sample/catalog.json") });
+        // While holdVideos is set, a video file's reply waits, so that a download can be caught midway.
+        server.Use(async (context, next) =>
+        {
+            if (holdVideos && context.Request.Path.Value.EndsWith("get_video_url"))
+                await Task.Delay(5000, context.RequestAborted).ContinueWith(_ => { });
+            await next(context);
+        });
         Task.Run(() => server.StartAsync()).Wait();
         url = server.Urls.First();
         SystemInfo.deviceUniqueIdentifier = "test-device";
