@@ -134,6 +134,7 @@ public static class Scene
         Make(tab0 + "/Right", typeof(ContentSizeFitter));
         foreach (string name in new[] { "Title", "Description", "Author", "Credits Title", "Credits" }) Make(tab0 + "/Right/" + name, typeof(Text));
         foreach (string name in new[] { "Play", "Add", "Remove", "Next", "Prev" }) Make(tab0 + "/Right/" + name, typeof(Button));
+        Find(tab0 + "/Right/Credits Title").GetComponent<Text>().text = "Credits";
         Make(tab0 + "/Right/RentInfo", typeof(Text)).GetComponent<Text>().text = "Rent this video on the portal";
         Hidden(Make("Canvas/Preloader"));
 

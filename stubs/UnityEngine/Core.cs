@@ -29,13 +29,9 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     }
 
-    public class Texture : Object
+    public class Texture2D : Object
     {
         public int width, height;
-    }
-
-    public class Texture2D : Texture
-    {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 

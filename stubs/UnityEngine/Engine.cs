@@ -83,11 +83,7 @@ namespace UnityEngine
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
         public Vector3 position;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public void SetParent(Transform newParent)
         {
@@ -97,7 +93,6 @@ namespace UnityEngine
         }
 
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         /// <summary>Follows "A/B" by names, inactive children included.</summary>
         public Transform Find(string path)
@@ -191,7 +186,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new();
         internal static MainThreadContext context = new();
 
-        public static float time { get; private set; }
+        internal static float time { get; private set; }
         public static bool QuitRequested { get; internal set; }
         public static IEnumerable<GameObject> Objects => objects.Where(o => o);
 
