@@ -306,7 +306,7 @@ public class ActionController: MonoBehaviour
                     {
                         // Collection parse and list generation block
                         CollectionsObject collectionsObject = JsonUtility.FromJson<CollectionsObject>("{\"collections\":" + www.downloadHandler.text + "}");
-                        GameObject rowObject = new GameObject();
+                        GameObject rowObject = null;
                         int i = 0;
 
                         foreach (CollectionObject collection in collectionsObject.collections) // Video list generation and management
@@ -537,9 +537,10 @@ public class ActionController: MonoBehaviour
 
         if (www.isNetworkError || www.isHttpError) // If request failed - InitLogin()
         {
-            // Any network or HTTP failure discards the stored key and restarts pairing with a new
-            // code.
-            ApiKey.DeleteApiKey();
+            // A key the server refuses is discarded; after a network or server failure it is kept
+            // for the next start. Either way pairing restarts with a new code.
+            if (www.isHttpError && www.responseCode < 500)
+                ApiKey.DeleteApiKey();
             InitLogin();
         }
         else
@@ -592,6 +593,9 @@ public class ActionController: MonoBehaviour
     /// </summary>
     async private Task UpdateListData()
     {
+        // A later call takes the list over: this one stops at its next await, so that only the
+        // latest list fills the grid.
+        int listRequest = ++listRequests;
         preloader.SetActive(true);
 
         #region GENERATE_LIST_CONTENT
@@ -644,6 +648,8 @@ public class ActionController: MonoBehaviour
                 www.SetRequestHeader("Content-Type", "application/json");
                 www.SetRequestHeader("Accept", "application/json");
                 await www.SendWebRequest(); // Await response
+                if (listRequest != listRequests)
+                    return;
                 if (!www.isNetworkError)
                     if (www.responseCode == 200)
                     {
@@ -657,9 +663,8 @@ public class ActionController: MonoBehaviour
                         #region LIST_GENERATOR
                         {
                             int j = 0;
-                            // This placeholder GameObject is replaced by the first instantiated
-                            // row, since j starts at 0.
-                            GameObject rowObject = new GameObject(); // Create in-memory GameObject with default properties
+                            // Set to the first instantiated row, since j starts at 0.
+                            GameObject rowObject = null;
                             VideoObject featuredVideo = null;
 
                             List<VideoObject> videosArray = new List<VideoObject>();
@@ -708,6 +713,8 @@ public class ActionController: MonoBehaviour
                                         await setImage(clearString(featuredVideo.photos)[0], newObject.transform.Find("Image").GetComponent<Image>(), false);
                                     else
                                         newObject.transform.Find("Image").GetComponent<Image>().sprite = noImage;
+                                    if (listRequest != listRequests)
+                                        return;
                                 }
                                 else
                                 {
@@ -755,6 +762,8 @@ public class ActionController: MonoBehaviour
                                             await setImage(clearString(video.photos)[0], newObject.transform.Find("Image").GetComponent<Image>(), false);
                                         else
                                             newObject.transform.Find("Image").GetComponent<Image>().sprite = noImage;
+                                        if (listRequest != listRequests)
+                                            return;
 
                                         j++;
                                         if (j == 4)
@@ -838,9 +847,17 @@ public class ActionController: MonoBehaviour
         www.SetRequestHeader("Accept", "application/json");
         await www.SendWebRequest(); // Await response
 
-        // The single-video response is parsed as a list and only its first element is used. The
-        // request status is not checked before parsing.
-        VideoObject data = JsonUtility.FromJson<VideosObject>("{\"videos\":" + www.downloadHandler.text + "}").videos[0];
+        // The single-video response is parsed as a list and only its first element is used. A
+        // failed request or an empty list gives no video, so the menu is shown again.
+        VideosObject response = www.isNetworkError || www.responseCode != 200 ? null : JsonUtility.FromJson<VideosObject>("{\"videos\":" + www.downloadHandler.text + "}");
+        if (response == null || response.videos.Length == 0)
+        {
+            MenuScreen.SetActive(true);
+            DetailsScreen.SetActive(false);
+            preloader.SetActive(false);
+            return;
+        }
+        VideoObject data = response.videos[0];
 
         #region DETAILS_TITLES_ASSIGNMENT
         detailsTabContainer.transform.Find("Right/Credits").gameObject.SetActive(true);
@@ -1079,6 +1096,8 @@ public class ActionController: MonoBehaviour
 
         UnityWebRequest www = UnityWebRequestTexture.GetTexture(urlFiles + url);
         await www.SendWebRequest();
+        // The placeholder is replaced by the downloaded texture or left unused.
+        Destroy(loadedTexture);
 
         // GIF files and network failures keep the current sprite. The image is still made fully
         // opaque afterwards.
@@ -1091,8 +1110,10 @@ public class ActionController: MonoBehaviour
             // not accumulate textures.
             if (imageContainer && imageContainer.sprite.texture)
                 Destroy(imageContainer.sprite.texture);
-            // Builds the sprite from the whole texture, pivot centred, at 16 pixels per unit.
-            imageContainer.sprite = Sprite.Create(loadedTexture, rec, new Vector2(0.5f, 0.5f), 16, 0, SpriteMeshType.FullRect);
+            // Builds the sprite from the whole texture, pivot centred, at 16 pixels per unit. A tile
+            // destroyed while its image loaded gets none.
+            if (imageContainer)
+                imageContainer.sprite = Sprite.Create(loadedTexture, rec, new Vector2(0.5f, 0.5f), 16, 0, SpriteMeshType.FullRect);
         }
         if (imageContainer)
             imageContainer.color = new Color(1f, 1f, 1f, 1f);
@@ -1390,6 +1411,11 @@ public class ActionController: MonoBehaviour
     /// Feature video indicator
     /// </summary>
     private bool shouldShowFeaturedVideo;
+
+    /// <summary>
+    /// Count of UpdateListData calls, the latest of which fills the list
+    /// </summary>
+    private int listRequests;
 
     /// <summary>
     /// Last used video sort enumerator

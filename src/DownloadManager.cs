@@ -64,6 +64,7 @@ public class DownloadManager : MonoBehaviour
         } else {
             videoControl.videoStatus = "streamed";
         }
+        www.Dispose();
         yield return new WaitForSeconds(1f);
     }
 

@@ -20,12 +20,15 @@ public class UnityWebRequestAwaiter : INotifyCompletion
      public void GetResult() { }
      public void OnCompleted(Action continuation)
      {
-         // Only one continuation is kept; a later call replaces it.
+         // Only one continuation is kept; a later call replaces it. A request that finished
+         // before it was stored resumes it at once.
          this.continuation = continuation;
+         if (asyncOp.isDone)
+             continuation();
      }
      private void OnRequestCompleted(AsyncOperation obj)
      {
-         continuation();
+         continuation?.Invoke();
      }
 }
  

@@ -45,8 +45,9 @@ public class JobTests : AppTest
         Assert.Equal("Eva Frost", TextOf(List + "/Row#1/Item#2/Artist"));
         Assert.Equal(48, Find(List + "/Row#1/Item#2/Image").GetComponent<Image>().sprite.texture.width);
 
+        var type1 = new[] { "Forest Walk", "Desert Run", "City Lights", "Night Sky" };
         Load("Canvas/Tabs/Type1");
-        Assert.Equal(new[] { "Forest Walk", "Desert Run", "City Lights", "Night Sky" }, Titles());
+        Assert.Equal(type1, Titles());
         Assert.False(Shown("Canvas/Menu/ViewPort/Content/Featured"));
         Assert.True(Shown("Canvas/Tabs/Type1/Image"));
         Assert.False(Shown("Canvas/Tabs/All/Image"));
@@ -54,6 +55,12 @@ public class JobTests : AppTest
 
         Load("Canvas/Tabs/Library");
         Assert.Equal(new[] { "Night Sky" }, Titles());
+
+        // A tab chosen while another tab's list still loads shows its own list alone.
+        Click("Canvas/Tabs/All");
+        Load("Canvas/Tabs/Type1");
+        Engine.RunFor(1f);
+        Assert.Equal(type1, Titles());
     }
 
     [Fact]
@@ -110,6 +117,12 @@ public class JobTests : AppTest
         Assert.False(Shown(Details + "/Right/Credits Title"));
         Load(Details + "/Right/Prev");
         Until(() => TextOf(Details + "/Right/Title") == "Alpine Lake");
+
+        // Details that can't be had leave for the menu.
+        Task.Run(() => server.StopAsync()).Wait();
+        Load(Details + "/Right/Next");
+        Assert.True(Shown("Canvas/Menu"));
+        Assert.False(Shown("Canvas/Details"));
     }
 
     [Fact]
