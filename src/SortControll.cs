@@ -36,28 +36,28 @@ public class SortControll : MonoBehaviour
             case typeSort.DATE:
                 if (actionController.sortCurrent == ActionController.videoSort.DATE) {
                     arrowTop.SetActive(false);
-                    actionController.ChangeSort(1);
+                    actionController.ChangeSort((int)ActionController.videoSort.DATE_DESC);
                 } else {
                     arrowDown.SetActive(false);
-                    actionController.ChangeSort(0);
+                    actionController.ChangeSort((int)ActionController.videoSort.DATE);
                 }
                 break;
             case typeSort.NAME:
                 if (actionController.sortCurrent == ActionController.videoSort.NAME) {
                     arrowTop.SetActive(false);
-                    actionController.ChangeSort(3);
+                    actionController.ChangeSort((int)ActionController.videoSort.NAME_DESC);
                 } else {
                     arrowDown.SetActive(false);
-                    actionController.ChangeSort(2);
+                    actionController.ChangeSort((int)ActionController.videoSort.NAME);
                 }
                 break;
             case typeSort.PRICE:
                 if (actionController.sortCurrent == ActionController.videoSort.PRICE) {
                     arrowTop.SetActive(false);
-                    actionController.ChangeSort(5);
+                    actionController.ChangeSort((int)ActionController.videoSort.PRICE_DESC);
                 } else {
                     arrowDown.SetActive(false);
-                    actionController.ChangeSort(4);
+                    actionController.ChangeSort((int)ActionController.videoSort.PRICE);
                 }
                 break;
         }
