@@ -254,7 +254,7 @@ public class ActionController: MonoBehaviour
         isCollection = false;
         // Only catalogue tab 0 shows a featured banner. The flag is consumed by the first featured
         // video found in UpdateListData.
-        shouldShowFeaturedVideo = catalogType == 0 ? true : false;
+        shouldShowFeaturedVideo = catalogType == 0;
         #endregion
 
         await UpdateListData(); // Update list of videos
@@ -582,7 +582,7 @@ public class ActionController: MonoBehaviour
         #region VALUE_CONTROLLER
         // The int from the UI is cast to the enum. The query string gets the enum name, e.g. 3
         // becomes "sort=NAME_DESC", not the number.
-        sortCurrent = ((videoSort)type);
+        sortCurrent = (videoSort)type;
         #endregion
 
         await UpdateListData();
@@ -1033,7 +1033,7 @@ public class ActionController: MonoBehaviour
         {
             UnityWebRequest www;
             // type=0 is sent for every call to change_video_status made from here.
-            www = new UnityWebRequest(urlApi + "change_video_status?token=" + ApiKey.GetApiKey() + "&type=" + 0 + "&id=" + id, "GET");
+            www = new UnityWebRequest(urlApi + "change_video_status?token=" + ApiKey.GetApiKey() + "&type=0&id=" + id, "GET");
             www.downloadHandler = new DownloadHandlerBuffer();
             www.SetRequestHeader("Content-Type", "application/json");
             www.SetRequestHeader("Accept", "application/json");

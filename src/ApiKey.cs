@@ -21,6 +21,6 @@ public class ApiKey: MonoBehaviour
     /// A missing key reads as empty, so a stored empty key also counts as unset.
     /// </summary>
     public static bool IssetApiKey() {
-        return (PlayerPrefs.GetString("apiKey") != "") ? true : false;
+        return PlayerPrefs.GetString("apiKey") != "";
     }
 }

@@ -182,7 +182,7 @@ public class VideoControl : MonoBehaviour
         
         // Duration comes from frames, e.g. 5400 frames at 30 fps is 180 s, shown as "03:00". Hours
         // are dropped, so 3725 s shows "02:05".
-        TimeSpan span = TimeSpan.FromSeconds((transform.Find("Sphere").GetComponent<VideoPlayer>().frameCount / (float)transform.Find("Sphere").GetComponent<VideoPlayer>().frameRate));
+        TimeSpan span = TimeSpan.FromSeconds(transform.Find("Sphere").GetComponent<VideoPlayer>().frameCount / transform.Find("Sphere").GetComponent<VideoPlayer>().frameRate);
         string timeString = span.Minutes.ToString("00") + ":" + span.Seconds.ToString("00");
         TimeEnd.text = timeString;
 
