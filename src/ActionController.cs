@@ -240,10 +240,10 @@ public class ActionController: MonoBehaviour
         SettingsScreen.SetActive(false);
         // Resets every tab button to white and unmarked before highlighting the selected one. The
         // indices rely on the order of menuButtons.
-        foreach (GameObject gameObject in menuButtons)
+        foreach (GameObject menuButton in menuButtons)
         {
-            gameObject.transform.Find("Image").gameObject.SetActive(false);
-            gameObject.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
+            menuButton.transform.Find("Image").gameObject.SetActive(false);
+            menuButton.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
         }
         menuButtons[menu].transform.Find("Text").GetComponent<Text>().color = Color.gray;
         menuButtons[menu].transform.Find("Image").gameObject.SetActive(true);
@@ -271,10 +271,10 @@ public class ActionController: MonoBehaviour
         SettingsScreen.SetActive(false);
         CollectionsScreen.SetActive(true);
 
-        foreach (GameObject gameObject in menuButtons)
+        foreach (GameObject menuButton in menuButtons)
         {
-            gameObject.transform.Find("Image").gameObject.SetActive(false);
-            gameObject.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
+            menuButton.transform.Find("Image").gameObject.SetActive(false);
+            menuButton.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
         }
         // Index 4 of menuButtons is the collections tab and index 5 the settings tab, so the array
         // needs at least six entries.
@@ -376,10 +376,10 @@ public class ActionController: MonoBehaviour
         CollectionsScreen.SetActive(false);
         SettingsScreen.SetActive(true);
 
-        foreach (GameObject gameObject in menuButtons)
+        foreach (GameObject menuButton in menuButtons)
         {
-            gameObject.transform.Find("Image").gameObject.SetActive(false);
-            gameObject.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
+            menuButton.transform.Find("Image").gameObject.SetActive(false);
+            menuButton.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
         }
         menuButtons[5].transform.Find("Text").GetComponent<Text>().color = Color.gray;
         menuButtons[5].transform.Find("Image").gameObject.SetActive(true);
@@ -426,10 +426,10 @@ public class ActionController: MonoBehaviour
         CollectionsScreen.SetActive(false);
         SettingsScreen.SetActive(false);
 
-        foreach (GameObject gameObject in menuButtons)
+        foreach (GameObject menuButton in menuButtons)
         {
-            gameObject.transform.Find("Image").gameObject.SetActive(false);
-            gameObject.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
+            menuButton.transform.Find("Image").gameObject.SetActive(false);
+            menuButton.transform.Find("Text").GetComponent<Text>().color = new Color(255f, 255f, 255f);
         }
         // catalogType doubles as the menuButtons index, so the tab that was open before playback
         // is highlighted again.
